@@ -1,0 +1,93 @@
+using System;
+using System.Windows.Forms;
+using System.IO;
+using Ionic.Zip;
+using System.Linq;
+
+namespace Tools
+{
+    public class CompressHandle
+    {
+        public static void CopyStream(Stream src, Stream dest)
+        {
+            byte[] buffer = new byte[1024];
+            int bytesRead;
+
+            try
+            {
+                while ((bytesRead = src.Read(buffer, 0, 1024)) > 0)
+                {
+                    dest.Write(buffer, 0, bytesRead);
+                }
+            }
+            catch { }
+        }
+
+        public static MemoryStream DeCompress(MemoryStream msStream)
+        {
+            try
+            {
+                MemoryStream msStreamOut = new MemoryStream();
+                ZipInputStream zipStream = new ZipInputStream(msStream);
+                ZipEntry zipEntry;
+                while (((zipEntry = zipStream.GetNextEntry()) != null))
+                {
+                    CopyStream(zipStream, msStreamOut);
+                    break;
+                }
+                zipStream.Close();
+                return msStreamOut;
+            }
+            catch (Exception ex)
+            {
+                return null;
+            }
+        }
+
+        public static MemoryStream Compress(MemoryStream msDeCompress)
+        {
+            MemoryStream msCompress = new MemoryStream();
+            ZipOutputStream zipStream = new ZipOutputStream(msCompress);
+            ZipEntry zipEntry = zipStream.PutNextEntry("a");
+            zipEntry.AlternateEncoding = System.Text.Encoding.UTF8;
+            zipEntry.AlternateEncodingUsage = ZipOption.AsNecessary;
+            zipStream.Write(msDeCompress.ToArray(), 0, (int)msDeCompress.Length);
+            zipStream.Flush();
+            zipStream.Close();
+            return msCompress;
+        }
+
+        public static bool Compress(string strDirectory, string strZipPath)
+        {
+            try
+            {
+                ZipFile zipFile = new ZipFile();
+                zipFile.AlternateEncoding = System.Text.Encoding.UTF8;
+                zipFile.AlternateEncodingUsage = ZipOption.AsNecessary;
+                zipFile.AddDirectory(strDirectory);
+                zipFile.Save(strZipPath);
+                return true;
+            }
+            catch (Exception ex)
+            {
+            }
+            return false;
+        }
+
+        public static bool DeCompress(string strZipPath, string strDirectory)
+        {
+            try
+            {
+                ZipFile zipFile = ZipFile.Read(strZipPath);
+                zipFile.AlternateEncoding = System.Text.Encoding.UTF8;
+                zipFile.AlternateEncodingUsage = ZipOption.AsNecessary;
+                zipFile.ExtractAll(strDirectory, ExtractExistingFileAction.OverwriteSilently);
+                return true;
+            }
+            catch (Exception ex)
+            {
+            }
+            return false;
+        }
+    }
+}

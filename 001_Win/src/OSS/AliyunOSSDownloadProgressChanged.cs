@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+
+namespace Tools
+{
+    public class AliyunOSSDownloadProgressChanged : EventArgs
+    {
+        private List<int> _partIndexs;
+        public List<int> PartIndexs
+        {
+            get { return _partIndexs; }
+            set { _partIndexs = value; }
+        }
+
+        private double _progress;
+        public double Progress
+        {
+            get { return _progress; }
+            set { _progress = value; }
+        }
+
+        private bool _speekValid = false;
+        public bool SpeekValid
+        {
+            get { return _speekValid; }
+            set { _speekValid = value; }
+        }
+
+        private long _speek;
+        public long Speek
+        {
+            get { return _speek; }
+            set { _speek = value; }
+        }
+
+        private long _remainingTime;
+        public long RemainingTime
+        {
+            get { return _remainingTime; }
+            set { _remainingTime = value; }
+        }
+    }
+}
