@@ -26,6 +26,8 @@ namespace Tools
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void LoggingConfigurationAppDomainStop(String strLogsDirectory)
         {
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => NLog.LogManager.Shutdown();
+            AppDomain.CurrentDomain.DomainUnload += (sender, e) => NLog.LogManager.Shutdown();
         }
 
         /// <summary>错误日志.</summary> 
@@ -56,6 +58,24 @@ namespace Tools
         public static void Log(string strModel, string strClassmethod, string text)
         {
             _LogHandle.Log(strModel, strClassmethod, text);
+        }
+
+        /// <summary>错误日志（默认模块）.</summary> 
+        /// <param name="strClassmethod">类方法.</param>
+        /// <param name="text">文本.</param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void Error(string strClassmethod, string text)
+        {
+            _LogHandle.Exception(null, strClassmethod, text);
+        }
+
+        /// <summary>日志（默认模块）.</summary> 
+        /// <param name="strClassmethod">类方法.</param>
+        /// <param name="text">文本.</param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void Write(string strClassmethod, string text)
+        {
+            _LogHandle.Log(null, strClassmethod, text);
         }
     }
 }

@@ -8,6 +8,12 @@ namespace Tools
     public static class ByteHandle
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public static byte[] ReverseByte(this byte[] arByte)
+        {
+            return arByte.Reverse().ToArray();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] SubArByte(this byte[] arByte, int inStart, int inLenght)
         {
             if (inStart >= arByte.Length || inStart + inLenght > arByte.Length)

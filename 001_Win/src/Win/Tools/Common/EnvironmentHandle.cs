@@ -24,6 +24,16 @@ namespace Tools
             _win10Version = new Version(10, 0, 0, 0);
 
             _OSVersion = Tools.OSVersion.None;
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                Version vVersion = Environment.OSVersion.Version;
+                if (vVersion >= _win10Version) _OSVersion = Tools.OSVersion.Win10;
+                else if (vVersion >= _win81Version) _OSVersion = Tools.OSVersion.Win81;
+                else if (vVersion >= _win8Version) _OSVersion = Tools.OSVersion.Win8;
+                else if (vVersion >= _win7Version) _OSVersion = Tools.OSVersion.Win7;
+                else if (vVersion >= _vistaVersion) _OSVersion = Tools.OSVersion.Vista;
+                else if (vVersion >= _xpVersion) _OSVersion = Tools.OSVersion.XP;
+            }
         }
 
         public static OSVersion OSVersion

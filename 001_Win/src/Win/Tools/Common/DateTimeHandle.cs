@@ -1,0 +1,9 @@
+using System;
+
+namespace Tools
+{
+    public static class DateTimeHandle
+    {
+        public static DateTime Now { get { return DateTime.Now; } }
+    }
+}
