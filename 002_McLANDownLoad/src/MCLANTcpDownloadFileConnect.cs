@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net.Sockets;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -8,9 +9,24 @@ namespace MailChatHelper {
     public class MCLANTcpDownloadFileConnect {
         private Socket mSocket;
         private string mstrHTTPFile;
-        public MCLANTcpDownloadFileConnect(Socket socSocket, JObject joData) {}
+        public MCLANTcpDownloadFileConnect(Socket socSocket, JObject joData) {
+            mSocket = socSocket;
+            mstrHTTPFile = MCLANDownloadFile.GetFilePathFromMd5(joData.GetString("md5"));
+        }
         #region Handle
-        public void Handle() {}
+        public void Handle() {
+            try {
+                if (File.Exists(mstrHTTPFile))
+                    mSocket.SendFile(mstrHTTPFile);
+                mSocket.Shutdown(SocketShutdown.Both);
+            }
+            catch (Exception ex) {
+                AppLog.Error(ex.StackTrace, ex.Message);
+            }
+            finally {
+                mSocket.Close();
+            }
+        }
         #endregion
     }
 

@@ -42,16 +42,19 @@ namespace MailChatHelper
         {
 
 
-            _str_ConnectString = "Data Source=" + AppConfig.DBPath + ";Password=" + AppConfig.DBKey + ";";
+            _str_ConnectString = "Data Source=" + AppConfig.DBPath + ";" + (string.IsNullOrEmpty(AppConfig.DBKey) ? "" : "Password=" + AppConfig.DBKey + ";");
         }
 
         public void Dispose()
         {
-            if (_dbconTrueDB != null)
+            lock (_objLock)
             {
-                _dbconTrueDB.Close();
-                _dbconTrueDB.Dispose();
-                _dbconTrueDB = null;
+                if (_dbconTrueDB != null)
+                {
+                    _dbconTrueDB.Close();
+                    _dbconTrueDB.Dispose();
+                    _dbconTrueDB = null;
+                }
             }
         }
 
@@ -62,9 +65,15 @@ namespace MailChatHelper
         /// <returns></returns>
         public bool InitDatabase()
         {
-
-
-
+            lock (_objLock)
+            {
+                if (_dbconTrueDB == null)
+                {
+                    _dbconTrueDB = new SQLiteConnection(_str_ConnectString);
+                    _dbconTrueDB.Open();
+                    _dbconTrueDB.ExecuteDataTable("create table if not exists Table17 (cFileMd5 text, cSavePath text)");
+                }
+            }
             return true;
         }
         #endregion
@@ -77,7 +86,11 @@ namespace MailChatHelper
         /// <returns></returns>
         public DataTable SelectFileData17(string strMD5)
         {
-            return _dbconTrueDB.ExecuteDataTable(@"select * from Table17 where cFileMd5='" + (strMD5 ?? string.Empty).Replace("'", "''") + "'");
+            lock (_objLock)
+            {
+                InitDatabase();
+                return _dbconTrueDB.ExecuteDataTable(@"select * from Table17 where cFileMd5='" + (strMD5 ?? string.Empty).Replace("'", "''") + "'");
+            }
         }
         #endregion
 

@@ -31,6 +31,11 @@ namespace MailChatHelper
                 }
                 switch (clanumType)
                 {
+                    case MCLANUdpMessageType.WantDownloadFile:
+                        JObject joCanDownload = LANHelper.FindMulticastInfo(joData.GetString("md5"));
+                        if (joCanDownload != null)
+                            MCLANUdp.Instance.SendMessage(args.Message.Point, MCLANUdpMessageType.CanDownloadFile, joCanDownload);
+                        break;
                     case MCLANUdpMessageType.GetFile:
                         ReadDownloadFile(args.Message.Point, joData);
                         break;

@@ -36,7 +36,7 @@ namespace MailChatHelper
                 {"type",mclumtType.ToString()},
                 {"data",joData}
             };
-            this.MessageBytes = new byte[]{ (byte)this.Type, }.Concat(
+            this.MessageBytes = Encoding.ASCII.GetBytes(((int)this.Type).ToString("D5")).Concat(
                     Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(joData))).ToArray();
 
         }

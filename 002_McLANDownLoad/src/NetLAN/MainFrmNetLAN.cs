@@ -183,7 +183,7 @@ namespace MailChatHelper
                     switch (strKeyInfo[i])
                     {
                         case "Ctrl":
-                            GrowKey = GrowKey + Define.MOD_ALT;
+                            GrowKey = GrowKey + Define.MOD_CONTROL;
                             break;
                         case "Shift":
                             GrowKey = GrowKey + Define.MOD_SHIFT;
@@ -196,7 +196,8 @@ namespace MailChatHelper
                             break;
                     }
                 }
-                RegisterHotKey(Handle, inHotKeyId, GrowKey, (int)key);
+                if (RegisterHotKey(Handle, inHotKeyId, GrowKey, (int)key))
+                    _str_HotKey = strKey;
             }
             catch { }
         }
@@ -218,7 +219,7 @@ namespace MailChatHelper
                 switch (strKeyInfo[i])
                 {
                     case "Ctrl":
-                        GrowKey = GrowKey + Define.MOD_ALT;
+                        GrowKey = GrowKey + Define.MOD_CONTROL;
                         break;
                     case "Shift":
                         GrowKey = GrowKey + Define.MOD_SHIFT;

@@ -15,4 +15,18 @@ namespace MailChatHelper
         Hook,
         Hang,
     }
+    public enum CallType
+    {
+        None = 0,
+        CallIn = 1,//来电
+        CallOut = 2,//去电
+    }
+    public enum BriPhoneFromListenType
+    {
+        None,
+        Open,
+        Timeout,
+    }
+    public delegate T FuncDelegate<T>();
+    public delegate void BriPhoneFromSendEventHandler(object sender, BriPhoneFromSendEventArgs e);
 }
