@@ -109,6 +109,13 @@ namespace MailChatHelper {
             set { mRecordFile = value; }
         }
 
-        public override string ToString() { return null; }
+        public override string ToString() {
+            return new JObject {
+                { "chat", Chat }, { "dialId", DialId }, { "phone", Phone }, { "dailPhone", DailPhone },
+                { "callType", (int)CallType }, { "caller", Caller }, { "called", Called },
+                { "startTime", StartTime }, { "endTime", EndTime },
+                { "recordSucceed", RecordSucceed }, { "recordFile", RecordFile }
+            }.ToString(Formatting.None);
+        }
     }
 }
