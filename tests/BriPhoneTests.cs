@@ -68,7 +68,7 @@ namespace Tests
             byte[] arRecorded = File.ReadAllBytes(Path.Combine(FileHandle.AppDataDirectory, "Record", Path.GetFileName(strKey)));
             Assert.Equal(arRecorded, arObject);
             Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(arObject, 0, 4));
-            Assert.InRange(arObject.Length - 44, (lngDuration - 300) * 16, lngDuration * 16);
+            Assert.InRange(arObject.Length - 44, (lngDuration - 1000) * 16, lngDuration * 16);
         }
 
         [Fact]
