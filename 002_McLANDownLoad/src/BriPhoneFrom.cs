@@ -24,6 +24,7 @@ namespace MailChatHelper {
 
         private SafeQueue<QnvNative.NativeEventData> mEventQueue;
         private AutoResetEvent mEvent;
+        private Thread mDriverThread;
         private BriPhoneFromSendEventHandler mSendEvent;
         private System.ComponentModel.IContainer components;
         public BriChannel DefaultChannel { get { return BriChannel.Default; } }
@@ -73,10 +74,10 @@ namespace MailChatHelper {
                 }
                 CheckDeviceVersion(BriChannel.Default.Id, out bool blnCurrent);
                 mOpenDeviceSucceedState = true;
-                Thread thDriver = new Thread(Driver);
-                thDriver.IsBackground = true;
-                thDriver.Name = "BriPhoneDriver";
-                thDriver.Start();
+                mDriverThread = new Thread(Driver);
+                mDriverThread.IsBackground = true;
+                mDriverThread.Name = "BriPhoneDriver";
+                mDriverThread.Start();
                 return true;
             }
             catch (Exception ex) {
@@ -91,6 +92,7 @@ namespace MailChatHelper {
             if (!mOpenDeviceSucceedState) return true;
             mOpenDeviceSucceedState = false;
             mEvent.Set();
+            mDriverThread.Join(2000);
             return TryInvokeFunc(() => QnvNative.CloseDevice(0xFF, 0), out bool blnSucceed) && blnSucceed;
         }
         #endregion
