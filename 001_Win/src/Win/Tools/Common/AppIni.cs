@@ -12,16 +12,22 @@ namespace Tools
     public static class AppIni
     {
         private static readonly object _objLock = new object();
+        private static Dictionary<string, string> _dicValues;
 
         private static string IniFile
         {
             get { return Path.Combine(FileHandle.AppDataDirectory, "AppConfig.ini"); }
         }
 
+        /// <summary>设置（第一次使用时从文件读取，之后保存在内存中）.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static Dictionary<string, string> Read()
         {
-            Dictionary<string, string> dicValues = new Dictionary<string, string>();
+            if (_dicValues != null)
+            {
+                return _dicValues;
+            }
+            _dicValues = new Dictionary<string, string>();
             if (File.Exists(IniFile))
             {
                 foreach (string strLine in File.ReadAllLines(IniFile))
@@ -29,11 +35,11 @@ namespace Tools
                     int inIndex = strLine.IndexOf('=');
                     if (inIndex > 0)
                     {
-                        dicValues[strLine.Substring(0, inIndex).Trim()] = strLine.Substring(inIndex + 1).Trim();
+                        _dicValues[strLine.Substring(0, inIndex).Trim()] = strLine.Substring(inIndex + 1).Trim();
                     }
                 }
             }
-            return dicValues;
+            return _dicValues;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
