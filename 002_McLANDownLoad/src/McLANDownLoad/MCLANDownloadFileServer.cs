@@ -32,15 +32,13 @@ namespace MailChatHelper
                 switch (clanumType)
                 {
                     case MCLANUdpMessageType.WantDownloadFile:
-                        JObject joCanDownload = LANHelper.FindMulticastInfo(joData.GetString("md5"));
-                        if (joCanDownload != null)
-                            MCLANUdp.Instance.SendMessage(args.Message.Point, MCLANUdpMessageType.CanDownloadFile, joCanDownload);
+                        GetDownloadNotice(args.Message.Point, joData.GetString("md5"), MCLANUdpMessageType.CanDownloadFile);
                         break;
                     case MCLANUdpMessageType.GetFile:
                         ReadDownloadFile(args.Message.Point, joData);
                         break;
                     case MCLANUdpMessageType.DownFileInfo:
-                        GetDownloadNotice(args.Message.Point, args.Message.MessageJson["md5"].ToString());
+                        GetDownloadNotice(args.Message.Point, args.Message.MessageJson["md5"].ToString(), MCLANUdpMessageType.DownFileInfo);
                         break;
                     default:
                         break;
@@ -68,14 +66,14 @@ namespace MailChatHelper
             }
         }
 
-        private void GetDownloadNotice(IPEndPoint e, string strFileMd5)
+        private void GetDownloadNotice(IPEndPoint e, string strFileMd5, MCLANUdpMessageType mclumtType)
         {
 
             JObject joMultCastInfo = LANHelper.FindMulticastInfo(strFileMd5);
 
             if (joMultCastInfo != null)
             {
-                MCLANUdp.Instance.SendMessage(e, MCLANUdpMessageType.DownFileInfo, joMultCastInfo);
+                MCLANUdp.Instance.SendMessage(e, mclumtType, joMultCastInfo);
 
             }
 
