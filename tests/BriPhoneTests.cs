@@ -40,9 +40,12 @@ namespace Tests
             _fx.Form.Invoke(new Action(() => _fx.Form.SendCloseMailChat()));
         }
 
+        /// <summary>A dial request as another program sends it: WM_COPYDATA from its window (42) to the phone window.</summary>
         private void Dial(string strDialId)
         {
-            _bpf.AcceptBriPhone((IntPtr)42, JObject.Parse("{\"chat\":\"c1\",\"dialId\":\"" + strDialId + "\",\"phone\":\"100\",\"dailPhone\":\" 138 0013-8000 \"}"));
+            Assert.True(_bpf.IsHandleCreated);
+            _fx.Form.Invoke(new Action(() => MainWindowTests.SendCopyData(_bpf, "DefWndProc", (IntPtr)42,
+                "{\"chat\":\"c1\",\"dialId\":\"" + strDialId + "\",\"phone\":\"100\",\"dailPhone\":\" 138 0013-8000 \"}")));
         }
 
         [Fact]

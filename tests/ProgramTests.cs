@@ -66,15 +66,18 @@ namespace Tests
             Assert.StartsWith("MailChatHelper", _fx.OnUI(() => _fx.Form.Text));
         }
 
-        private void SendCopyData(string strJson)
+        /// <summary>Delivers a WM_COPYDATA message from the window hFrom to a window's message path (strPath: WndProc or DefWndProc), on its thread.</summary>
+        internal static void SendCopyData(Form fmTo, string strPath, IntPtr hFrom, string strJson)
         {
             var cds = new MainFrom.CopyDataStruct { dwData = (IntPtr)100, lpData = strJson, cbData = strJson.Length + 1 };
             IntPtr lParam = Marshal.AllocHGlobal(Marshal.SizeOf(cds));
             Marshal.StructureToPtr(cds, lParam, false);
-            var m = Message.Create(IntPtr.Zero, MainFrom.WM_COPYDATA, IntPtr.Zero, lParam);
-            typeof(MainFrom).GetMethod("WndProc", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .Invoke(_fx.Form, new object[] { m });
+            var m = Message.Create(fmTo.Handle, MainFrom.WM_COPYDATA, hFrom, lParam);
+            typeof(Form).GetMethod(strPath, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(fmTo, new object[] { m });
         }
+
+        private void SendCopyData(string strJson) { SendCopyData(_fx.Form, "WndProc", IntPtr.Zero, strJson); }
 
         [Fact]
         public void CopyDataSwitchWarnsWithoutPeerThenHidesWindow()

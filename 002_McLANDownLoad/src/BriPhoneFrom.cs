@@ -44,6 +44,7 @@ namespace MailChatHelper {
 
         public BriPhoneFrom() {
             InitializeComponent();
+            mHandle = this.Handle;
             mLockObject = new object();
             mChannelList = new List<BriChannel>();
             mEventQueue = new SafeQueue<QnvNative.NativeEventData>();
