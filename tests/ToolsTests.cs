@@ -21,7 +21,10 @@ namespace Tests
             byte[] arData = Encoding.UTF8.GetBytes("压缩 data " + new string('x', 5000));
             MemoryStream msZip = CompressHandle.Compress(new MemoryStream(arData));
             Assert.True(msZip.ToArray().Length < arData.Length);
-            Assert.Equal(arData, CompressHandle.DeCompress(new MemoryStream(msZip.ToArray())).ToArray());
+            Assert.Equal(arData, CompressHandle.DeCompress(msZip).ToArray());
+            byte[] arBroken = CompressHandle.Compress(new MemoryStream(arData)).ToArray();
+            arBroken[arBroken.Length / 2] ^= 0xFF;
+            Assert.Null(CompressHandle.DeCompress(new MemoryStream(arBroken)));
             Assert.Empty(CompressHandle.DeCompress(new MemoryStream(new byte[] { 1, 2, 3 })).ToArray());
 
             string strFrom = TestEnv.NewFolder(), strTo = TestEnv.NewFolder();
@@ -41,11 +44,13 @@ namespace Tests
             var dicFields = new Dictionary<string, string> { { "name", "a b" }, { "城", "x/y" } };
             Assert.Equal("--" + B + "\r\nname--: a+b\r\n--" + B + "\r\n%E5%9F%8E--: x%2Fy\r\n--" + B + "--\r\n",
                 Encoding.Default.GetString(HttpEncode.GetRequestData(dicFields)));
+            Assert.Equal("--" + B + "\r\nempty--: \r\n--" + B + "--\r\n",
+                Encoding.Default.GetString(HttpEncode.GetRequestData(new Dictionary<string, string> { { "empty", "" } })));
 
             string strFile = Path.Combine(TestEnv.NewFolder(), "f.txt");
             File.WriteAllBytes(strFile, new byte[] { 0, 1, 255 });
             byte[] arBody = HttpEncode.GetRequestData(new Dictionary<string, string> { { "k", "v" } }, strFile);
-            byte[] arExpected = Encoding.UTF8.GetBytes("--" + B + "\r\nk--: v\r\n--" + B + "Content-Disposition: form-data; name=\"file\"; filename=\"f.txt\""
+            byte[] arExpected = Encoding.UTF8.GetBytes("--" + B + "\r\nk--: v\r\n--" + B + Environment.NewLine + "Content-Disposition: form-data; name=\"file\"; filename=\"f.txt\""
                 + Environment.NewLine + "Content-Type: application/octet-stream\r\n\r\n")
                 .Concat(new byte[] { 0, 1, 255 }).Concat(Encoding.UTF8.GetBytes("\r\n--" + B + "--\r\n")).ToArray();
             Assert.Equal(arExpected, arBody);

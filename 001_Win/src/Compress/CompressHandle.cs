@@ -13,14 +13,10 @@ namespace Tools
             byte[] buffer = new byte[1024];
             int bytesRead;
 
-            try
+            while ((bytesRead = src.Read(buffer, 0, 1024)) > 0)
             {
-                while ((bytesRead = src.Read(buffer, 0, 1024)) > 0)
-                {
-                    dest.Write(buffer, 0, bytesRead);
-                }
+                dest.Write(buffer, 0, bytesRead);
             }
-            catch { }
         }
 
         public static MemoryStream DeCompress(MemoryStream msStream)
@@ -47,13 +43,14 @@ namespace Tools
         public static MemoryStream Compress(MemoryStream msDeCompress)
         {
             MemoryStream msCompress = new MemoryStream();
-            ZipOutputStream zipStream = new ZipOutputStream(msCompress);
+            ZipOutputStream zipStream = new ZipOutputStream(msCompress, true);
             ZipEntry zipEntry = zipStream.PutNextEntry("a");
             zipEntry.AlternateEncoding = System.Text.Encoding.UTF8;
             zipEntry.AlternateEncodingUsage = ZipOption.AsNecessary;
             zipStream.Write(msDeCompress.ToArray(), 0, (int)msDeCompress.Length);
             zipStream.Flush();
             zipStream.Close();
+            msCompress.Position = 0;
             return msCompress;
         }
 

@@ -126,7 +126,7 @@ namespace Tools
 
                 if (fileContextBytes != null)
                 {
-                    fileHeaderBytes = Encoding.UTF8.GetBytes(string.Format("{0}Content-Disposition: form-data; name=\"file\"; filename=\"{1}\"{2}Content-Type: {3}", boundary, strFilePathName, Environment.NewLine, "application/octet-stream"));
+                    fileHeaderBytes = Encoding.UTF8.GetBytes(string.Format("{0}{2}Content-Disposition: form-data; name=\"file\"; filename=\"{1}\"{2}Content-Type: {3}", boundary, strFilePathName, Environment.NewLine, "application/octet-stream"));
                     ms.Write(fileHeaderBytes, 0, fileHeaderBytes.Length);
                     ms.Write(newLineBytes, 0, newLineBytes.Length);
                     ms.Write(newLineBytes, 0, newLineBytes.Length);
@@ -228,7 +228,7 @@ namespace Tools
             try
             { 
                 if (strData == null || strData.Length <= 0)
-                    return null;
+                    return new byte[0];
 
                 byte[] bytes;
 
