@@ -66,6 +66,15 @@ namespace Tests
             Assert.StartsWith("MailChatHelper", _fx.OnUI(() => _fx.Form.Text));
         }
 
+        [Fact]
+        public void UIThreadExceptionIsLogged()
+        {
+            string strText = "ui-" + Guid.NewGuid();
+            typeof(MainFrom).Assembly.GetType("Launcher.Program").GetMethod("Application_ThreadException", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(null, new object[] { null, new ThreadExceptionEventArgs(new Exception(strText)) });
+            Assert.Contains(strText, TestEnv.ReadLogs());
+        }
+
         /// <summary>Delivers a WM_COPYDATA message from the window hFrom to a window's message path (strPath: WndProc or DefWndProc), on its thread.</summary>
         internal static void SendCopyData(Form fmTo, string strPath, IntPtr hFrom, string strJson)
         {
@@ -146,11 +155,15 @@ namespace Tests
             var evReceived = new ManualResetEvent(false);
             EventHandler<MCLANUdpReceiveMessageEventArgs> handler = (s, e) =>
             {
+                if (e.Message.MessageJson["fail"] != null) throw new InvalidOperationException("a handler fails");
                 if (e.Message.MessageJson["probe"] != null) { mclumReceived = e.Message; evReceived.Set(); }
             };
             MCLANUdp.Instance.ReceiveMessageEvent += handler;
             try
             {
+                // A handler that fails on one message does not stop the receiving of the next.
+                MCLANUdp.Instance.SendMessage(new IPEndPoint(IPAddress.Parse("10.77.0.1"), AppConfig.UdpPort),
+                    MCLANUdpMessageType.GetFile, new JObject { { "fail", 1 } });
                 MCLANUdp.Instance.SendMessage(new IPEndPoint(IPAddress.Parse("10.77.0.1"), AppConfig.UdpPort),
                     MCLANUdpMessageType.GetFile, new JObject { { "probe", "数据 1" } });
                 Assert.True(evReceived.WaitOne(5000));
@@ -195,6 +208,11 @@ namespace Tests
             Assert.Equal(_arContent, Fetch(MCLANTcp.Instance.TcpPort, "02101{\"md5\":\"" + _strMd5 + "\"}"));
             Assert.Empty(Fetch(MCLANTcp.Instance.TcpPort, "02101{\"md5\":\"unknown\"}"));
             Assert.Empty(Fetch(MCLANTcp.Instance.TcpPort, "09999{\"md5\":\"" + _strMd5 + "\"}"));
+
+            // One listener for the program's life: InitPortInfo's 20 s loop opens no other one.
+            int iPort = MCLANTcp.Instance.TcpPort;
+            Thread.Sleep(21000);
+            Assert.Equal(iPort, MCLANTcp.Instance.TcpPort);
         }
 
         [Fact]

@@ -37,9 +37,9 @@ namespace Launcher
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
                 Tools.AppConfig.Type = "mc";
-                Tools.DESHandle.Key = "YOUR_DES_KEY";
-                Tools.DESHandle.Iv = "YOUR_DES_IV";
                 Tools.AppConfig.Name = "MailChatHelper";
+                Tools.DESHandle.Key = Tools.AppIni.GetString("DESKey");
+                Tools.DESHandle.Iv = Tools.AppIni.GetString("DESIv");
                 Tools.AppConfig.Versions = Assembly.GetExecutingAssembly().GetName().Version;
                 Tools.AppConfig.Company = "Example Networks";
 
@@ -54,6 +54,7 @@ namespace Launcher
         }
         static void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
         {
+            Tools.AppLog.Exception("Program/Application_ThreadException", "Program/Application_ThreadException", e.Exception);
         }
         static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {

@@ -77,6 +77,8 @@ namespace MailChatHelper
             catch (Exception ex)
             {
                 AppLog.Error(ex.StackTrace, ex.Message);
+                _socketWatch?.Close();
+                _socketWatch = null;
             }
         }
 
@@ -105,7 +107,7 @@ namespace MailChatHelper
         {
             while (true)
             {
-                if (AppConfig.GetAreaIp().Length == 0)
+                if (AppConfig.GetAreaIp().Length == 0 || _socketWatch != null)
                 {
                     Thread.Sleep(2000);
                     continue;

@@ -100,6 +100,8 @@ namespace MailChatHelper
                 }
                 catch (Exception ex)
                 {
+                    AppLog.Error(ex.StackTrace, ex.Message);
+                    this._UDP_Client.BeginReceive(new AsyncCallback(ReceiveMsg), this._UDP_Client);
                 }
 
             }
