@@ -107,7 +107,7 @@ namespace MailChatHelper
         {
             while (true)
             {
-                if (AppConfig.GetAreaIp().Length == 0 || _socketWatch != null)
+                if (_socketWatch != null || AppConfig.GetAreaIp().Length == 0)
                 {
                     Thread.Sleep(2000);
                     continue;
