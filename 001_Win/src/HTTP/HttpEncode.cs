@@ -9,7 +9,7 @@ namespace Tools
 {
     public static class HttpEncode
     {
-        private static string _boundary = SELRENORStringHandle.Boundary + DateTimeHandle.Now.Ticks.ToString("x");
+        private static string _boundary = StringHandle.Boundary + DateTimeHandle.Now.Ticks.ToString("x");
         public static string Boundary { get { return _boundary; } }
 
         public static string GetRequestString(Dictionary<string, string> dicStringString)
@@ -230,14 +230,10 @@ namespace Tools
                 if (strData == null || strData.Length <= 0)
                     return new byte[0];
 
-                byte[] bytes;
-
-                bytes = contentEncoding.GetBytes(strData);
-                int array1_length = 0;
+                byte[] bytes = contentEncoding.GetBytes(strData);
                 bytes = UrlEncodeToBytes(bytes, 0, bytes.Length, false);
-                array1_length = bytes.Length;
-         
-                if (array1_length > 0)
+
+                if (bytes.Length > 0)
                     return bytes;
             }
             catch (Exception ex)

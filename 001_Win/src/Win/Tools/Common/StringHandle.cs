@@ -1,6 +1,6 @@
 namespace Tools
 {
-    public static class SELRENORStringHandle
+    public static class StringHandle
     {
         /// <summary>multipart 分隔符前缀.</summary>
         public const string Boundary = "---------------------------";
