@@ -38,10 +38,10 @@ namespace MailChatHelper
             IntPtr hWnd = FindWindowEx(IntPtr.Zero, IntPtr.Zero, lpszClass, lpszWindow);
             while (hWnd != IntPtr.Zero)
             {
-                var threadid = GetWindowThreadProcessId(hWnd);
-                if (threadid > 0)
+                var processId = GetWindowThreadProcessId(hWnd);
+                if (processId > 0)
                 {
-                    var process = Process.GetProcessById(threadid);
+                    var process = Process.GetProcessById(processId);
                     if (process != null)
                     {
                         l.Add(hWnd);
@@ -91,7 +91,7 @@ namespace MailChatHelper
 
         private void InitSpeed()
         {
-            cb1.SelectedIndex = 2;
+            cbSpeed.SelectedIndex = 2;
 
         }
         public void RegisterShowHotKey()
@@ -102,7 +102,7 @@ namespace MailChatHelper
             }
             catch (Exception ex) { }
             RefreshHotKey(Define.HOTKEYACTIONID, "Ctrl+Alt+F7");
-            _i_isiSwitchMailChat = 0;
+            _i_SwitchMailChat = 0;
         }
 
         private void CommandSwitchMailChat()
@@ -175,7 +175,7 @@ namespace MailChatHelper
                     return;
                 }
                 String[] strKeyInfo = strKey.Split(new char[] { '+' }, StringSplitOptions.RemoveEmptyEntries);
-                int GrowKey = 0;
+                int inModifiers = 0;
 
                 Keys key = Keys.None;
                 for (int i = 0; i < strKeyInfo.Length; i++)
@@ -183,20 +183,20 @@ namespace MailChatHelper
                     switch (strKeyInfo[i])
                     {
                         case "Ctrl":
-                            GrowKey = GrowKey + Define.MOD_CONTROL;
+                            inModifiers = inModifiers + Define.MOD_CONTROL;
                             break;
                         case "Shift":
-                            GrowKey = GrowKey + Define.MOD_SHIFT;
+                            inModifiers = inModifiers + Define.MOD_SHIFT;
                             break;
                         case "Alt":
-                            GrowKey = GrowKey + Define.MOD_ALT;
+                            inModifiers = inModifiers + Define.MOD_ALT;
                             break;
                         default:
                             key = (Keys)Enum.Parse(typeof(Keys), strKeyInfo[i], true);
                             break;
                     }
                 }
-                if (RegisterHotKey(Handle, inHotKeyId, GrowKey, (int)key))
+                if (RegisterHotKey(Handle, inHotKeyId, inModifiers, (int)key))
                     _str_HotKey = strKey;
             }
             catch { }
@@ -213,19 +213,19 @@ namespace MailChatHelper
 
             Keys key = Keys.None;
             String[] strKeyInfo = strKey.Split(new char[] { '+' }, StringSplitOptions.RemoveEmptyEntries);
-            int GrowKey = 0;
+            int inModifiers = 0;
             for (int i = 0; i < strKeyInfo.Length; i++)
             {
                 switch (strKeyInfo[i])
                 {
                     case "Ctrl":
-                        GrowKey = GrowKey + Define.MOD_CONTROL;
+                        inModifiers = inModifiers + Define.MOD_CONTROL;
                         break;
                     case "Shift":
-                        GrowKey = GrowKey + Define.MOD_SHIFT;
+                        inModifiers = inModifiers + Define.MOD_SHIFT;
                         break;
                     case "Alt":
-                        GrowKey = GrowKey + Define.MOD_ALT;
+                        inModifiers = inModifiers + Define.MOD_ALT;
                         break;
                     default:
                         key = (Keys)Enum.Parse(typeof(Keys), strKeyInfo[i], true);
@@ -244,7 +244,7 @@ namespace MailChatHelper
             btnBroadIP.Text = "广播IP端口：" + AppConfig.GetBroadcastIPEndPoint().ToString();
             cbHotKeyShow.Enabled = false;
             cbHotkeyType.Enabled = false;
-            HermesSetSetApp();
+            SetAppTitle();
         }
 
         /// <summary>

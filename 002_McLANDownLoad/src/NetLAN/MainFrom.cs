@@ -11,7 +11,7 @@ namespace MailChatHelper
     public partial class MainFrom : Form
     {
         #region 控件
-        private ComboBox cb1;
+        private ComboBox cbSpeed;
         private Button btnHotKey;
         private CheckBox cbHotKeyShow;
         private ComboBox cbHotkeyType;
@@ -20,7 +20,7 @@ namespace MailChatHelper
         private Timer UITimer;
         #endregion
 
-        private int _i_isiSwitchMailChat;//0 显示，1 隐藏
+        private int _i_SwitchMailChat;//0 显示，1 隐藏
         private string _str_HotKey;//已注册的热键
         private BriPhoneFrom _bpf_BriPhone;
 
@@ -56,8 +56,8 @@ namespace MailChatHelper
 
         private void InitializeComponent()
         {
-            cb1 = new ComboBox { Location = new Point(12, 12), Width = 120, DropDownStyle = ComboBoxStyle.DropDownList };
-            cb1.Items.AddRange(new object[] { "慢速", "中速", "快速" });
+            cbSpeed = new ComboBox { Location = new Point(12, 12), Width = 120, DropDownStyle = ComboBoxStyle.DropDownList };
+            cbSpeed.Items.AddRange(new object[] { "慢速", "中速", "快速" });
             btnHotKey = new Button { Location = new Point(140, 10), Width = 120 };
             btnHotKey.Click += new EventHandler(ChangeHotKey);
             cbHotKeyShow = new CheckBox { Location = new Point(12, 44), Width = 120, Text = "显示热键", Checked = true };
@@ -69,7 +69,7 @@ namespace MailChatHelper
             UITimer = new Timer { Interval = 1000 };
             UITimer.Tick += new EventHandler(UITimer_DoAction);
 
-            Controls.AddRange(new Control[] { cb1, btnHotKey, cbHotKeyShow, cbHotkeyType, btnAreaIP, btnBroadIP });
+            Controls.AddRange(new Control[] { cbSpeed, btnHotKey, cbHotKeyShow, cbHotkeyType, btnAreaIP, btnBroadIP });
             ClientSize = new Size(380, 140);
             UITimer.Start();
         }
@@ -96,20 +96,20 @@ namespace MailChatHelper
         /// </summary>
         private void SwitchMailChat()
         {
-            if (_i_isiSwitchMailChat == 0)
+            if (_i_SwitchMailChat == 0)
             {
                 this.Hide();
-                _i_isiSwitchMailChat = 1;
+                _i_SwitchMailChat = 1;
             }
             else
             {
                 this.Show();
                 this.Activate();
-                _i_isiSwitchMailChat = 0;
+                _i_SwitchMailChat = 0;
             }
         }
 
-        private void HermesSetSetApp()
+        private void SetAppTitle()
         {
             this.Text = AppConfig.Name + " " + AppConfig.Versions;
         }
