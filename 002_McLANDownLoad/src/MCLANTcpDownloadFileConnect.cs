@@ -8,16 +8,16 @@ using Tools;
 namespace MailChatHelper {
     public class MCLANTcpDownloadFileConnect {
         private Socket mSocket;
-        private string mstrHTTPFile;
+        private string mstrFilePath;
         public MCLANTcpDownloadFileConnect(Socket socSocket, JObject joData) {
             mSocket = socSocket;
-            mstrHTTPFile = MCLANDownloadFile.GetFilePathFromMd5(joData.GetString("md5"));
+            mstrFilePath = MCLANDownloadFile.GetFilePathFromMd5(joData.GetString("md5"));
         }
         #region Handle
         public void Handle() {
             try {
-                if (File.Exists(mstrHTTPFile))
-                    mSocket.SendFile(mstrHTTPFile);
+                if (File.Exists(mstrFilePath))
+                    mSocket.SendFile(mstrFilePath);
                 mSocket.Shutdown(SocketShutdown.Both);
             }
             catch (Exception ex) {

@@ -90,8 +90,8 @@ namespace MailChatHelper
                 Socket clientSocket = oldserver.EndAccept(iar);
                 IPEndPoint ipRemote = (IPEndPoint)clientSocket.RemoteEndPoint;
 
-                MCLANDownloadFileSender desss = new MCLANDownloadFileSender(ipRemote, clientSocket);
-                WaitCallback waitCallBack = new WaitCallback(desss.DoStratSendFile);
+                MCLANDownloadFileSender fileSender = new MCLANDownloadFileSender(ipRemote, clientSocket);
+                WaitCallback waitCallBack = new WaitCallback(fileSender.DoStratSendFile);
                 ThreadPool.QueueUserWorkItem(waitCallBack, clientSocket);
 
                 //异步启动监听
