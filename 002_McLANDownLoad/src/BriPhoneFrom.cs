@@ -33,7 +33,6 @@ namespace MailChatHelper {
 
         #region 设备常量（qnviccub SDK）
         private const int BRI_EVENT_MESSAGE = 0x400 + 2000;
-        private const int WM_COPYDATA = 0x4A;
         private const int BriEvent_PhoneHook = 1;
         private const int BriEvent_PhoneHang = 2;
         private const int BriEvent_RemoteHang = 17;
@@ -193,7 +192,7 @@ namespace MailChatHelper {
                 mEventQueue.Enqueue((QnvNative.NativeEventData)Marshal.PtrToStructure(m.LParam, typeof(QnvNative.NativeEventData)));
                 mEvent.Set();
             }
-            else if (m.Msg == WM_COPYDATA) {
+            else if (m.Msg == MainFrom.WM_COPYDATA) {
                 MainFrom.CopyDataStruct cds = (MainFrom.CopyDataStruct)Marshal.PtrToStructure(m.LParam, typeof(MainFrom.CopyDataStruct));
                 if (JsonHandle.TryParse(cds.lpData, out JObject joData))
                     AcceptBriPhone(m.WParam, joData);

@@ -7,17 +7,17 @@ namespace QnvInterop {
     internal class QnvNative {
         #region QNV_OpenDevice
         [DllImport("qnviccub.dll", EntryPoint = "QNV_OpenDevice")]
-        public static extern int OpenDevice(uint p0, uint p1, string p2);
+        public static extern int OpenDevice(uint deviceType, uint value, string parameter);
         #endregion
 
         #region QNV_CloseDevice
         [DllImport("qnviccub.dll", EntryPoint = "QNV_CloseDevice")]
-        public static extern int CloseDevice(uint p0, uint p1);
+        public static extern int CloseDevice(uint deviceType, uint value);
         #endregion
 
         #region QNV_SetDevCtrl
         [DllImport("qnviccub.dll", EntryPoint = "QNV_SetDevCtrl")]
-        public static extern int SetDeviceControl(Int16 p0, uint p1, int p2);
+        public static extern int SetDeviceControl(Int16 channel, uint control, int value);
         #endregion
 
         #region QNV_GetDevCtrl
@@ -57,7 +57,7 @@ namespace QnvInterop {
 
         #region QNV_RecordFile
         [DllImport("qnviccub.dll", EntryPoint = "QNV_RecordFile")]
-        public static extern int RecordFile(Int16 p0, uint p1, int p2, int p3, string p4);
+        public static extern int RecordFile(Int16 channel, uint operation, int value, int mask, string file);
         #endregion
 
         #region QNV_RecordBuf
@@ -87,12 +87,12 @@ namespace QnvInterop {
 
         #region QNV_Event
         [DllImport("qnviccub.dll", EntryPoint = "QNV_Event")]
-        public static extern int PollEvent(Int16 p0, uint p1, int p2, string p3, [Out, MarshalAs(UnmanagedType.LPTStr)] StringBuilder p4, int p5);
+        public static extern int PollEvent(Int16 channel, uint operation, int value, string parameter, [Out, MarshalAs(UnmanagedType.LPTStr)] StringBuilder result, int resultSize);
         #endregion
 
         #region QNV_General
         [DllImport("qnviccub.dll", EntryPoint = "QNV_General")]
-        public static extern int General(Int16 p0, uint p1, int p2, string p3);
+        public static extern int General(Int16 channel, uint operation, int value, string parameter);
         #endregion
 
         #region QNV_CallLog
@@ -102,7 +102,7 @@ namespace QnvInterop {
 
         #region QNV_DevInfo
         [DllImport("qnviccub.dll", EntryPoint = "QNV_DevInfo")]
-        public static extern int GetDeviceInfo(Int16 p0, uint p1);
+        public static extern int GetDeviceInfo(Int16 channel, uint infoType);
         #endregion
 
         #region QNV_Tool
