@@ -75,10 +75,10 @@ namespace Tools
         {
             try
             {
-                ZipFile zipFile = ZipFile.Read(strZipPath);
-                zipFile.AlternateEncoding = System.Text.Encoding.UTF8;
-                zipFile.AlternateEncodingUsage = ZipOption.AsNecessary;
-                zipFile.ExtractAll(strDirectory, ExtractExistingFileAction.OverwriteSilently);
+                using (ZipFile zipFile = ZipFile.Read(strZipPath, new ReadOptions { Encoding = System.Text.Encoding.UTF8 }))
+                {
+                    zipFile.ExtractAll(strDirectory, ExtractExistingFileAction.OverwriteSilently);
+                }
                 return true;
             }
             catch (Exception ex)

@@ -80,7 +80,7 @@ namespace Tools
                 while (true)
                 {
                     liByte.Add((byte)(inInt & 0x000000FF));
-                    inInt = inInt >> 8;
+                    inInt = (int)((uint)inInt >> 8);
                     if (inInt < 1)
                     {
                         break;
@@ -121,7 +121,7 @@ namespace Tools
                 while (true)
                 {
                     liByte.Add((byte)(lonLong & 0x00000000000000FF));
-                    lonLong = lonLong >> 8;
+                    lonLong = (long)((ulong)lonLong >> 8);
                     if (lonLong < 1)
                     {
                         break;

@@ -9,14 +9,17 @@ namespace Tools
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetDiskSerialNumber()
         {
-            ManagementObjectSearcher moSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_PhysicalMedia");
             string strProperty = null;
-            foreach (ManagementObject device in moSearcher.Get())
+            using (ManagementObjectSearcher moSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_PhysicalMedia"))
+            using (ManagementObjectCollection moCollection = moSearcher.Get())
             {
-                object objSerialNumber = device.GetPropertyValue("SerialNumber");
-                if (objSerialNumber != null)
+                foreach (ManagementObject device in moCollection)
                 {
-                    strProperty = objSerialNumber.ToString();
+                    object objSerialNumber = device.GetPropertyValue("SerialNumber");
+                    if (objSerialNumber != null)
+                    {
+                        strProperty = objSerialNumber.ToString();
+                    }
                 }
             }
 

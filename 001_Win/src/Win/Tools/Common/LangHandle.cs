@@ -11,7 +11,7 @@ namespace Tools
     public class LangHandle
     {
         private string _LangFile;
-        private Dictionary<string, string> _KeyLangs;
+        private Dictionary<string, string> _KeyLangs = new Dictionary<string, string>();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public LangHandle(string strLangFile)

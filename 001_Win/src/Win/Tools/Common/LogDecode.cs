@@ -65,7 +65,7 @@ namespace Tools
                                 }
                                 strAppend = strText;
                             }
-                            else
+                            else if (strAppend != null)
                             {
                                 strAppend += "\r\n" + strText;
                             }

@@ -12,10 +12,9 @@ namespace Tools
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool TryGetString(this JObject joJson, string strProperty, out string strValue)
         {
-            if (joJson.ExistProperty(strProperty))
+            if (joJson.ExistProperty(strProperty) && joJson.Property(strProperty).Value is JValue jvProperty)
             {
 
-                JValue jvProperty = joJson.Property(strProperty).Value as JValue;
                 if (jvProperty.Type == JTokenType.String)
                 {
                     strValue = (string)jvProperty.Value;
@@ -60,9 +59,8 @@ namespace Tools
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool TryGetInt(this JObject joJson, string strProperty, out int inValue)
         {
-            if (joJson.ExistProperty(strProperty))
+            if (joJson.ExistProperty(strProperty) && joJson.Property(strProperty).Value is JValue jvProperty && jvProperty.Value != null)
             {
-                JValue jvProperty = joJson.Property(strProperty).Value as JValue;
                 if (jvProperty.Type == JTokenType.String)
                 {
                     string strValue = (string)jvProperty.Value;
@@ -115,9 +113,8 @@ namespace Tools
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool TryGetLong(this JObject joJson, string strProperty, out long lonValue)
         {
-            if (joJson.ExistProperty(strProperty))
+            if (joJson.ExistProperty(strProperty) && joJson.Property(strProperty).Value is JValue jvProperty && jvProperty.Value != null)
             {
-                JValue jvProperty = joJson.Property(strProperty).Value as JValue;
                 if (jvProperty.Type == JTokenType.String)
                 {
                     string strValue = (string)jvProperty.Value;
@@ -162,13 +159,12 @@ namespace Tools
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool TryGetFloat(this JObject joJson, string strProperty, out float ftValue)
         {
-            if (joJson.ExistProperty(strProperty))
+            if (joJson.ExistProperty(strProperty) && joJson.Property(strProperty).Value is JValue jvProperty && jvProperty.Value != null)
             {
-                JValue jvProperty = joJson.Property(strProperty).Value as JValue;
                 if (jvProperty.Type == JTokenType.String)
                 {
                     string strValue = (string)jvProperty.Value;
-                    return float.TryParse(strValue, out ftValue);
+                    return float.TryParse(strValue, NumberStyles.Float | NumberStyles.AllowThousands, NumberFormatInfo.InvariantInfo, out ftValue);
                 }
                 else
                 {
@@ -209,13 +205,12 @@ namespace Tools
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool TryGetDouble(this JObject joJson, string strProperty, out double dbValue)
         {
-            if (joJson.ExistProperty(strProperty))
+            if (joJson.ExistProperty(strProperty) && joJson.Property(strProperty).Value is JValue jvProperty && jvProperty.Value != null)
             {
-                JValue jvProperty = joJson.Property(strProperty).Value as JValue;
                 if (jvProperty.Type == JTokenType.String)
                 {
                     string strValue = (string)jvProperty.Value;
-                    return double.TryParse(strValue, out dbValue);
+                    return double.TryParse(strValue, NumberStyles.Float | NumberStyles.AllowThousands, NumberFormatInfo.InvariantInfo, out dbValue);
                 }
                 else
                 {
@@ -256,9 +251,8 @@ namespace Tools
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool TryGetBool(this JObject joJson, string strProperty, out bool blnValue)
         {
-            if (joJson.ExistProperty(strProperty))
+            if (joJson.ExistProperty(strProperty) && joJson.Property(strProperty).Value is JValue jvProperty && jvProperty.Value != null)
             {
-                JValue jvProperty = joJson.Property(strProperty).Value as JValue;
                 if (jvProperty.Type == JTokenType.String)
                 {
                     string strValue = (string)jvProperty.Value;
