@@ -70,6 +70,7 @@ namespace MailChatHelper {
             try {
                 if (!LoadDevice() || !InitChannels() || !CheckDevice()) {
                     AppLog.Error("BriPhoneFrom/OpenDevice", "no phone box");
+                    TryInvokeFunc(() => QnvNative.CloseDevice(0xFF, 0), out bool blnClosed);
                     return false;
                 }
                 CheckDeviceVersion(BriChannel.Default.Id, out bool blnCurrent);
@@ -133,13 +134,15 @@ namespace MailChatHelper {
 
         #region
         public void StartDial(BriChannel bcChannel, DialResult drDialResult) {
-            mDialResult = drDialResult;
-            drDialResult.CallType = CallType.CallOut;
-            drDialResult.Caller = drDialResult.Phone;
-            drDialResult.Called = FormatPhone(drDialResult.DailPhone);
-            drDialResult.StartTime = DateTimeOffset.Now.ToUnixTimeMilliseconds();
-            PrepareChannel(bcChannel);
-            DialChannel(bcChannel);
+            lock (mLockObject) {
+                mDialResult = drDialResult;
+                drDialResult.CallType = CallType.CallOut;
+                drDialResult.Caller = drDialResult.Phone;
+                drDialResult.Called = FormatPhone(drDialResult.DailPhone);
+                drDialResult.StartTime = DateTimeOffset.Now.ToUnixTimeMilliseconds();
+                PrepareChannel(bcChannel);
+                DialChannel(bcChannel);
+            }
         }
         #endregion
 
@@ -159,7 +162,8 @@ namespace MailChatHelper {
             if (!blnSucceed) HangUpChannel(bcChannel);
         }
         private void HangUpChannel(BriChannel bcChannel) {
-            DialResult drResult = Interlocked.Exchange(ref mDialResult, null);
+            DialResult drResult;
+            lock (mLockObject) drResult = Interlocked.Exchange(ref mDialResult, null);
             if (drResult == null) return;
             if (drResult.RecordSucceed)
                 TryInvokeFunc(() => QnvNative.RecordFile(bcChannel.Id, 9, drResult.RecordFileHandle, 0, ""), out bool blnStop);

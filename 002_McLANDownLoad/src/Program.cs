@@ -58,6 +58,7 @@ namespace Launcher
         }
         static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
+            Tools.AppLog.Exception("Program/CurrentDomain_UnhandledException", "Program/CurrentDomain_UnhandledException", e.ExceptionObject.ToString());
         }
 
 
